@@ -47,11 +47,12 @@ namespace accycp
                 Console.WriteLine("packing failed");
                 return 1;
             }
-            for (int i = 0; i < cpData.Length; i += 5)
+            string[] records = new string[cpData.Length / 5];
+            for (int i = 0; i < records.Length; i++)
             {
-                Console.Write(Convert.ToHexString(cpData, i, 5) + " ");
+                records[i] = Convert.ToHexString(cpData, i * 5, 5);
             }
-            Console.WriteLine();
+            Console.WriteLine(string.Join(" ", records));
             return 0;
         }
     }
