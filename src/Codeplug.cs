@@ -52,7 +52,7 @@ namespace accycp
                 {
                     return false;
                 }
-                string[] tempArr = new String[cpItemsCount[prodID]];
+                string[] tagsByIndex = new String[cpItemsCount[prodID]];
                 
 
                 //Setup string array for fast searching
@@ -62,7 +62,7 @@ namespace accycp
                     Elm = keyValue.Value;
                     if (Elm.product == prodID)
                     {
-                        tempArr[Elm.index] = Elm.tag.Trim();
+                        tagsByIndex[Elm.index] = Elm.tag.Trim();
                     }
                 }
 
@@ -70,7 +70,7 @@ namespace accycp
                 {
                     index = cpData[i];
                     value = (decimal)readUInt32(cpData, i + 1);
-                    if ((cpDict.TryGetValue(tempArr[index], out Elm))
+                    if ((cpDict.TryGetValue(tagsByIndex[index], out Elm))
                         && (Elm.size == 32))
                     {
                         Elm.value = new decimal[1];
@@ -78,9 +78,9 @@ namespace accycp
                     }
                 }
 
-                for (i = index + 1; i < tempArr.Length; i++)
+                for (i = index + 1; i < tagsByIndex.Length; i++)
                 {
-                    if ((cpDict.TryGetValue(tempArr[i], out Elm))
+                    if ((cpDict.TryGetValue(tagsByIndex[i], out Elm))
                         && (Elm.size == 32))
                     {
                         Elm.value = new decimal[1];
@@ -105,7 +105,7 @@ namespace accycp
                 index = 0;
                 length = 0;
                 Element Elm;
-                Dictionary<int, string> tempArr = new Dictionary<int, string>();
+                Dictionary<int, string> tagsByIndex = new Dictionary<int, string>();
 
                 //Setup string array for easier searching
                 foreach (KeyValuePair<string, Element> keyValue in cpDict)
@@ -113,13 +113,13 @@ namespace accycp
                     Elm = keyValue.Value;
                     if (Elm.product == prodID)
                     {
-                        tempArr.Add(keyValue.Value.index, Elm.tag.Trim());
+                        tagsByIndex.Add(keyValue.Value.index, Elm.tag.Trim());
                     }
                 }
                 index = readUInt16(cpData, 0);
                 length = readUInt16(cpData, 2);
 
-                if (cpDict.TryGetValue(tempArr[index], out Elm))
+                if (cpDict.TryGetValue(tagsByIndex[index], out Elm))
                 {
                     if (Elm.type == "TextBox")
                     {
