@@ -69,7 +69,7 @@ namespace accycp
                 for (i = 0; i < cpData.Length; i += 5)
                 {
                     index = cpData[i];
-                    value = (decimal)readUInt32(cpData, i + 1);
+                    value = readUInt32(cpData, i + 1);
                     if ((cpDict.TryGetValue(tagsByIndex[index], out Elm))
                         && (Elm.size == 32))
                     {
@@ -187,7 +187,7 @@ namespace accycp
         {
             try
             {
-                return (byte)(byteArr[offset]);
+                return byteArr[offset];
             }
             catch (Exception)
             {
@@ -210,7 +210,7 @@ namespace accycp
         {
             try
             {
-                return (UInt16)((UInt16)(byteArr[offset]) << 8 | (UInt16)(byteArr[offset + 1]));
+                return (UInt16)(byteArr[offset] << 8 | byteArr[offset + 1]);
             }
             catch (Exception)
             {
@@ -223,7 +223,7 @@ namespace accycp
             try
             {
                 byteArr[offset] = (byte)(value >> 8);
-                byteArr[offset + 1] = (byte)(value & (byte)0xFF);
+                byteArr[offset + 1] = (byte)(value & 0xFF);
             }
             catch (Exception)
             {
@@ -234,7 +234,7 @@ namespace accycp
         {
             try
             {
-                return (UInt32)(((UInt32)byteArr[offset] << 24) | ((UInt32)byteArr[offset + 1] << 16) | ((UInt32)byteArr[offset + 2] << 8) | (UInt32)byteArr[offset + 3]);
+                return ((UInt32)byteArr[offset] << 24) | ((UInt32)byteArr[offset + 1] << 16) | ((UInt32)byteArr[offset + 2] << 8) | byteArr[offset + 3];
             }
             catch (Exception)
             {
@@ -247,9 +247,9 @@ namespace accycp
             try
             {
                 byteArr[offset] = (byte)(value >> 24);
-                byteArr[offset + 1] = (byte)((value >> 16) & (UInt32)0xFF);
-                byteArr[offset + 2] = (byte)((value >> 8) & (UInt32)0xFF);
-                byteArr[offset + 3] = (byte)(value & (UInt32)0xFF);
+                byteArr[offset + 1] = (byte)((value >> 16) & 0xFF);
+                byteArr[offset + 2] = (byte)((value >> 8) & 0xFF);
+                byteArr[offset + 3] = (byte)(value & 0xFF);
             }
             catch (Exception)
             {
