@@ -102,8 +102,6 @@ namespace accycp
             UInt16 length = 0;
             try
             {
-                index = 0;
-                length = 0;
                 Element Elm;
                 Dictionary<int, string> tagsByIndex = new Dictionary<int, string>();
 
@@ -113,7 +111,7 @@ namespace accycp
                     Elm = keyValue.Value;
                     if (Elm.product == prodID)
                     {
-                        tagsByIndex.Add(keyValue.Value.index, Elm.tag.Trim());
+                        tagsByIndex.Add(Elm.index, Elm.tag.Trim());
                     }
                 }
                 index = readUInt16(cpData, 0);
